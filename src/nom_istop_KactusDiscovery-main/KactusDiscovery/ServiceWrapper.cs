@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.Xml;
+
+namespace KactusDiscovery
+{
+    /* CANAL DE SESION HACIA EL SERVIDOR DE APLICACIONES, NOMBRADO COMO EN UNA CONEXION MIDAS:
+       valueA ES host:puerto, valueB EL NOMBRE DEL SERVICIO */
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            KnownTypesBehavior.Apply(factory.Endpoint);
+            Channel = factory.CreateChannel();
+        }
+    }
+
+    /* ENTREGA AL SERIALIZADOR DE CADA OPERACION SUS TIPOS CONOCIDOS ([ServiceKnownType]), QUE MONO NO LE PASA */
+    public class KnownTypesBehavior : DataContractSerializerOperationBehavior
+    {
+        private readonly OperationDescription operation;
+
+        public KnownTypesBehavior(OperationDescription operation) : base(operation)
+        {
+            this.operation = operation;
+        }
+
+        public static void Apply(ServiceEndpoint endpoint)
+        {
+            foreach (var operation in endpoint.Contract.Operations)
+            {
+                operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+                operation.Behaviors.Add(new KnownTypesBehavior(operation));
+            }
+        }
+
+        public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+        {
+            return base.CreateSerializer(type, name, ns, operation.KnownTypes);
+        }
+
+        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
+        {
+            return base.CreateSerializer(type, name, ns, operation.KnownTypes);
+        }
+    }
+}
