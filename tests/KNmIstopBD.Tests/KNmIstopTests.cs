@@ -7,42 +7,32 @@ using Xunit;
 
 namespace KNmIstopBD.Tests
 {
-    /* EL SERVIDOR SUPLENTE, ABIERTO EN ESTE PROCESO EN UN PUERTO LIBRE */
-    public class StandInServer : IDisposable
+    /* CADA PRUEBA ABRE EL SERVIDOR SUPLENTE EN ESTE PROCESO, EN UN PUERTO LIBRE */
+    public class KNmIstopTests : IDisposable
     {
-        public readonly string Address;
-        public ServiceHost Host;
+        private const string NotLoggedIn = "Debe ingresar al sistema antes de usarlo";
+        private readonly string address;
+        private ServiceHost host;
+        private object owner;
 
-        public StandInServer()
+        public KNmIstopTests()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Address = "localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            address = "localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Host = KNmIstopServer.KNmIstopServer.Open(Address, "KNmIstop");
+            host = KNmIstopServer.KNmIstopServer.Open(address, "KNmIstop");
         }
 
         public void Dispose()
         {
-            Host.Close();
-        }
-    }
-
-    public class KNmIstopTests : IClassFixture<StandInServer>
-    {
-        private const string NotLoggedIn = "Debe ingresar al sistema antes de usarlo";
-        private readonly StandInServer server;
-        private object owner;
-
-        public KNmIstopTests(StandInServer server)
-        {
-            this.server = server;
+            host.Close();
         }
 
         private KNmIstop Connect()
         {
             var kactus = new KNmIstop();
-            kactus.Set_Appserver(server.Address, "KNmIstop");
+            kactus.Set_Appserver(address, "KNmIstop");
             return kactus;
         }
 
@@ -224,8 +214,8 @@ namespace KNmIstopBD.Tests
         {
             using var reconnects = LogIn();
             var reports = LogIn();
-            server.Host.Close();
-            server.Host = KNmIstopServer.KNmIstopServer.Open(server.Address, "KNmIstop");
+            host.Close();
+            host = KNmIstopServer.KNmIstopServer.Open(address, "KNmIstop");
             object none = DBNull.Value;
             var rows = (object[])reconnects.AS_GetRecords("EMPLEADOS", 1, out int recsOut, 0, "", ref none, ref owner);
             Assert.Equal(1, recsOut);
