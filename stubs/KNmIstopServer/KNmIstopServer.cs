@@ -81,10 +81,12 @@ namespace KNmIstopServer
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             var rows = Run("select * from USUARIOS where USUARIO = ? and CLAVE = ?", new[] { pDataIN[0], pDataIN[1] }, 1);
-            pDataOUT = rows.Length > 1 ? (object[])rows[1] : null;
-            pStError = pDataOUT == null ? "Usuario o clave incorrectos" : "";
-            if (pDataOUT == null)
+            pDataOUT = null;
+            pStError = "Usuario o clave incorrectos";
+            if (rows.Length < 2)
                 return 1;
+            pDataOUT = (object[])rows[1];
+            pStError = "";
             user = (string)pDataOUT[0];
             return 0;
         }
