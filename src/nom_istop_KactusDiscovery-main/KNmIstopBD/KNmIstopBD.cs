@@ -17,8 +17,8 @@ namespace KNmIstopBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_service;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -479,7 +479,7 @@ namespace KNmIstopBD
         }
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_service);
             if (1 == ProgramLogin(g_data_in, out g_data_out, out g_Txterror))
                 throw new COMException(g_Txterror);
         }
@@ -497,11 +497,11 @@ namespace KNmIstopBD
                     proxy.Close();
             }
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKNmIstopWCF>(valueA, valueB).Channel;
+            g_server = server;
+            g_service = service;
+            com = new ServiceWrapper<IKNmIstopWCF>(server, service).Channel;
         }
     }
 }

@@ -8,14 +8,14 @@ using System.Xml;
 namespace KactusDiscovery
 {
     /* CANAL DE SESION HACIA EL SERVIDOR DE APLICACIONES, NOMBRADO COMO EN UNA CONEXION MIDAS:
-       valueA ES host:puerto, valueB EL NOMBRE DEL SERVICIO */
+       server ES host:puerto, service EL NOMBRE DEL SERVICIO */
     public class ServiceWrapper<T>
     {
         public T Channel { get; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string server, string service)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + server + "/" + service));
             KnownTypesBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
