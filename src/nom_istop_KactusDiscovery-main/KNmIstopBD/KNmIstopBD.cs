@@ -459,18 +459,18 @@ namespace KNmIstopBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                object[] vDataIN1 = (object[])pDataIN;
-                var result1 = com.EjecutarSQL(vDataIN1, out object[] vDataOUT1, out pStError);
-                pDataOUT = vDataOUT1;
-                return result1;
+                object[] vDataIN = (object[])pDataIN;
+                var result = com.EjecutarSQL(vDataIN, out object[] vDataOUT, out pStError);
+                pDataOUT = vDataOUT;
+                return result;
             }
             catch (System.TimeoutException e)
             {
                 InicializaServer();
-                object[] vDataIN2 = (object[])pDataIN;
-                var result2 = com.EjecutarSQL(vDataIN2, out object[] vDataOUT2, out pStError);
-                pDataOUT = vDataOUT2;
-                return result2;
+                object[] vDataIN = (object[])pDataIN;
+                var result = com.EjecutarSQL(vDataIN, out object[] vDataOUT, out pStError);
+                pDataOUT = vDataOUT;
+                return result;
             }
             catch (Exception e)
             {
