@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.Security.Cryptography;
 
 /*EXPOSICION DE LA INTERFAZ DESDE LA CLASE HACIA LAS DEMAS ENTIDADES QUE LO USEN*/
 namespace KNmIstopBD
