@@ -7,7 +7,7 @@ using System.Xml;
 
 namespace KactusDiscovery
 {
-    /* CANAL DE SESION HACIA EL SERVIDOR DE APLICACIONES, NOMBRADO COMO EN UNA CONEXION MIDAS:
+    /* CANAL DE SESION HACIA EL SERVIDOR DE APLICACIONES:
        server ES host:puerto, service EL NOMBRE DEL SERVICIO */
     public class ServiceWrapper<T>
     {
